@@ -54,13 +54,13 @@ namespace CommonUtility
                 string Tracked = doc.SelectSingleNode("/UserProfile/IsTracked").InnerText;
 
                 string LoginURL = string.Empty;
-                // A file without LoginURL is rebuilt with empty defaults, but this call still
-                // returns the values just read from the old file.
+                // A file without LoginURL, as from an earlier version, gets an empty one added;
+                // its APIKey and IsTracked stay.
                 if (doc.SelectSingleNode("/UserProfile/LoginURL") != null)
                     LoginURL = doc.SelectSingleNode("/UserProfile/LoginURL").InnerText;
                 else
                 {
-                    CreateSetting(path);
+                    SaveSetting(vender, "LoginURL", LoginURL);
                 }
                 result.IsTracked = Boolean.Parse(Tracked);
                 result.APIKey = APIKey;
@@ -101,10 +101,10 @@ namespace CommonUtility
             try
             {
                 XmlNode node = doc.SelectSingleNode("/UserProfile/" + ParameterNeedSave);
-                // An unknown element name is skipped silently, yet the file is still saved and
-                // true returned.
-                if (node != null)
-                    node.InnerText = valueName;
+                // A missing element, such as LoginURL in a file from an earlier version, is added.
+                if (node == null)
+                    node = doc.DocumentElement.AppendChild(doc.CreateElement(ParameterNeedSave));
+                node.InnerText = valueName;
                 doc.Save(path);
                 status = true;
             }

@@ -98,9 +98,10 @@ namespace CommonUtility.Tests
         }
 
         [Fact]
-        public void FileWithoutLoginUrlGivesItsValuesThenIsRebuiltWithDefaults()
+        public void FileWithoutLoginUrlKeepsItsValuesAndTakesAUrl()
         {
-            WriteEvraZoFile("<UserProfile><APIKey>old</APIKey><IsTracked>True</IsTracked></UserProfile>");
+            const string earlierVersion = "<UserProfile><APIKey>old</APIKey><IsTracked>True</IsTracked></UserProfile>";
+            WriteEvraZoFile(earlierVersion);
 
             AccountData first = ProcessSetting.GetSavedToken(PluginVender.EvraZo);
             Assert.Equal("old", first.APIKey);
@@ -108,8 +109,13 @@ namespace CommonUtility.Tests
             Assert.True(first.IsTracked);
 
             AccountData second = ProcessSetting.GetSavedToken(PluginVender.EvraZo);
-            Assert.Equal("", second.APIKey);
-            Assert.False(second.IsTracked);
+            Assert.Equal("old", second.APIKey);
+            Assert.Equal("", second.LoginURL);
+            Assert.True(second.IsTracked);
+
+            WriteEvraZoFile(earlierVersion);
+            Assert.True(ProcessSetting.SaveToken("new", "https://login", PluginVender.EvraZo));
+            Assert.Equal("https://login", ProcessSetting.GetSavedToken(PluginVender.EvraZo).LoginURL);
         }
 
         [Fact]
