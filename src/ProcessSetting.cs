@@ -74,7 +74,6 @@ namespace CommonUtility
         public static bool SaveToken(string token, string LoginURL, PluginVender vender)
         {
             AppLogger.Info("Saving token details");
-            string path = SetFileLocation(vender);
             // The LoginURL result is ignored; only the APIKey save decides the return value.
             SaveSetting(vender, "LoginURL", LoginURL);
             return SaveSetting(vender, "APIKey", token);
