@@ -15,7 +15,7 @@ namespace CommonUtility
         /// Any value other than EvraZo maps to the ZenvaNo file. Creates the vendor folder under
         /// application data if absent, so callers can write at once.
         /// </summary>
-        private static string SetFileLocation(PluginVender vender)
+        private static string GetFileLocation(PluginVender vender)
         {
             string fileName = "";
             string saveFolder = string.Empty;
@@ -40,7 +40,7 @@ namespace CommonUtility
         public static AccountData GetSavedToken(PluginVender vender)
         {
             AppLogger.Info("Getting Token details");
-            string path = SetFileLocation(vender);
+            string path = GetFileLocation(vender);
             // No file yet gives empty settings with IsTracked false.
             AccountData result = new AccountData();
             if (File.Exists(path))
@@ -87,7 +87,7 @@ namespace CommonUtility
         private static bool SaveSetting(PluginVender vender, string ParameterNeedSave, string valueName)
         {
             bool status = false;
-            string path = SetFileLocation(vender);
+            string path = GetFileLocation(vender);
             // Fresh file holds empty APIKey and LoginURL and IsTracked "false", so the node lookup
             // below finds all three.
             if (!File.Exists(path))
