@@ -84,7 +84,7 @@ namespace CommonUtility
             return SaveSetting(vender, "IsTracked", trackingValue.ToString());
         }
 
-        private static bool SaveSetting(PluginVender vender, string ParameterNeedSave, string valueName)
+        private static bool SaveSetting(PluginVender vender, string ParameterNeedSave, string value)
         {
             bool status = false;
             string path = GetFileLocation(vender);
@@ -103,7 +103,7 @@ namespace CommonUtility
                 // A missing element, such as LoginURL in a file from an earlier version, is added.
                 if (node == null)
                     node = doc.DocumentElement.AppendChild(doc.CreateElement(ParameterNeedSave));
-                node.InnerText = valueName;
+                node.InnerText = value;
                 doc.Save(path);
                 status = true;
             }
