@@ -145,12 +145,12 @@ namespace CommonUtility
         public static void GetSystemInfoData()
         {
             StringBuilder logString = new StringBuilder();
-            var name = new ComputerInfo();
+            var computerInfo = new ComputerInfo();
             // Reports the operating system's bitness, not the process's; use GetApplicationBitness
             // for that.
             string bitness = Environment.Is64BitOperatingSystem ? "64 bit" : "32 bit"; 
             logString.AppendFormat("Operating System {0} version: {1} Bitness:{2}",
-                name.OSFullName,name.OSVersion,bitness);
+                computerInfo.OSFullName,computerInfo.OSVersion,bitness);
             AppLogger.log.Info(logString);
         }
 
