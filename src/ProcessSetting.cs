@@ -156,8 +156,7 @@ namespace CommonUtility
 
         public static  string GetApplicationBitness()
         {
-            string bitness = Environment.Is64BitProcess ? "64 bit" : "32 bit";
-            return bitness;
+            return Environment.Is64BitProcess ? "64 bit" : "32 bit";
         }
     }
 
